@@ -10,6 +10,64 @@ using System.Reflection;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using RimWorld;
+using Verse;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public static float Clamp(float value, float min, float max) => Math.Max(min, Math.Min(max, value));
+        public static int CeilToInt(float value) => (int)Math.Ceiling(value);
+    }
+}
+
+namespace RimWorld
+{
+    public class Apparel : ThingWithComps
+    {
+    }
+
+    public class Pawn_ApparelTracker
+    {
+        public List<Apparel> WornApparel = new List<Apparel>();
+    }
+
+    public class CompPower : ThingComp
+    {
+        public PowerNet PowerNet;
+    }
+
+    public class PowerNet
+    {
+        public bool HasActivePowerSource;
+        public float storedEnergy, gainRate;
+        public float CurrentStoredEnergy() => storedEnergy;
+        public float CurrentEnergyGainRate() => gainRate;
+    }
+
+    public class StatDef : Def
+    {
+        public List<StatPart> parts = new List<StatPart>();
+    }
+
+    public abstract class StatPart
+    {
+        public abstract void TransformValue(StatRequest req, ref float val);
+        public abstract string ExplanationPart(StatRequest req);
+    }
+
+    public struct StatRequest
+    {
+        public Thing Thing;
+        public bool HasThing => Thing != null;
+    }
+
+    public class StatModifier
+    {
+        public StatDef stat;
+        public float value;
+    }
+}
 
 namespace Verse
 {
@@ -22,7 +80,7 @@ namespace Verse
     {
         public Type thingClass;
         public List<CompProperties> comps = new List<CompProperties>();
-        public List<StatModifier> statBases = new List<StatModifier>();
+        public List<StatModifier> statBases;
         public BuildingProperties building;
     }
 
@@ -38,9 +96,7 @@ namespace Verse
 
     public class ThingComp
     {
-        public ThingWithComps parent;
         public CompProperties props;
-
         public virtual void PostExposeData()
         {
         }
@@ -54,18 +110,13 @@ namespace Verse
         public Map Map;
         public IntVec3 Position;
         public bool Spawned => Map != null;
-
         public T TryGetComp<T>() where T : ThingComp => (this as ThingWithComps)?.comps.OfType<T>().FirstOrDefault();
 
         // The def's base value, then each of the stat's parts in turn.
         public float GetStatValue(StatDef stat)
         {
-            float value = def.statBases.FirstOrDefault(m => m.stat == stat)?.value ?? 0f;
-            foreach (StatPart part in stat.parts)
-            {
-                part.TransformValue(StatRequest.For(this), ref value);
-            }
-
+            float value = def.statBases.Find(m => m.stat == stat)?.value ?? 0f;
+            stat.parts.ForEach(part => part.TransformValue(new StatRequest { Thing = this }, ref value));
             return value;
         }
     }
@@ -73,6 +124,7 @@ namespace Verse
     public class ThingWithComps : Thing
     {
         public List<ThingComp> comps = new List<ThingComp>();
+        public void ExposeData() => comps.ForEach(comp => comp.PostExposeData());
     }
 
     public class Pawn : ThingWithComps
@@ -91,15 +143,12 @@ namespace Verse
         public bool asleep;
     }
 
+    // A square map of the given size; things on it keep their own cell.
     public class Map
     {
-        public readonly List<Thing>[,] cells;
-        public MapPawns mapPawns = new MapPawns();
-
-        public Map(int sizeX, int sizeZ)
-        {
-            cells = new List<Thing>[sizeX, sizeZ];
-        }
+        public int size;
+        public List<Thing> things = new List<Thing>();
+        public MapPawns mapPawns => new MapPawns { AllPawnsSpawned = things.OfType<Pawn>().ToList() };
     }
 
     public class MapPawns
@@ -118,24 +167,17 @@ namespace Verse
             this.z = z;
         }
 
-        public bool InBounds(Map map) => x >= 0 && z >= 0 && x < map.cells.GetLength(0) && z < map.cells.GetLength(1);
+        public bool InBounds(Map map) => x >= 0 && z >= 0 && x < map.size && z < map.size;
         public int DistanceToSquared(IntVec3 other) => (x - other.x) * (x - other.x) + (z - other.z) * (z - other.z);
-        public List<Thing> GetThingList(Map map) => map.cells[x, z] ?? (map.cells[x, z] = new List<Thing>());
+        public List<Thing> GetThingList(Map map) => map.things.ToLookup(t => (t.Position.x, t.Position.z))[(x, z)].ToList();
     }
 
     public static class GenSpawn
     {
-        public static Thing Spawn(Thing thing, IntVec3 loc, Map map)
+        public static void Spawn(Thing thing, IntVec3 loc, Map map)
         {
-            thing.Map = map;
-            thing.Position = loc;
-            loc.GetThingList(map).Add(thing);
-            if (thing is Pawn pawn)
-            {
-                map.mapPawns.AllPawnsSpawned.Add(pawn);
-            }
-
-            return thing;
+            (thing.Map, thing.Position) = (map, loc);
+            map.things.Add(thing);
         }
     }
 
@@ -150,7 +192,6 @@ namespace Verse
             {
                 var comp = (ThingComp)Activator.CreateInstance(props.compClass);
                 comp.props = props;
-                comp.parent = thing;
                 thing.comps.Add(comp);
             }
 
@@ -159,41 +200,25 @@ namespace Verse
     }
 
     // A save of named values: saving writes what Look is handed, loading reads it back.
-    public static class Scribe
-    {
-        public static Dictionary<string, object> values;
-        public static bool loading;
-
-        public static void Expose(ThingWithComps thing, Dictionary<string, object> save, bool load)
-        {
-            values = save;
-            loading = load;
-            foreach (ThingComp comp in thing.comps)
-            {
-                comp.PostExposeData();
-            }
-        }
-    }
-
     public static class Scribe_Values
     {
+        public static Dictionary<string, object> save = new Dictionary<string, object>();
+        public static bool loading;
+
         public static void Look<T>(ref T value, string label, T defaultValue)
         {
-            if (!Scribe.loading)
+            if (!loading)
             {
-                Scribe.values[label] = value;
+                save[label] = value;
             }
-            else
-            {
-                value = Scribe.values.TryGetValue(label, out object saved) ? (T)saved : defaultValue;
-            }
+
+            value = save.TryGetValue(label, out object saved) ? (T)saved : defaultValue;
         }
     }
 
     public static class Translator
     {
         public static Dictionary<string, string> keyed = new Dictionary<string, string>();
-
         public static string Translate(this string key, params object[] args) => string.Format(keyed[key], args);
     }
 
@@ -206,29 +231,24 @@ namespace Verse
 
     public class Game
     {
-        public List<GameComponent> components;
         public List<Map> Maps = new List<Map>();
         public TickManager tickManager = new TickManager();
+        public List<GameComponent> components;
 
-        // Each GameComponent of the loaded assemblies is created with its Game, as the game does.
+        // Each GameComponent of the loaded assemblies is made with its Game, as the game does.
         public Game()
         {
-            Current.Game = this;
-            components = LoadedModManager.assemblies.SelectMany(a => a.GetTypes())
-                .Where(t => t.IsSubclassOf(typeof(GameComponent)) && !t.IsAbstract)
+            Find.Game = this;
+            components = LoadedModManager.assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsSubclassOf(typeof(GameComponent)))
                 .Select(t => (GameComponent)Activator.CreateInstance(t, this)).ToList();
         }
     }
 
-    public static class Current
-    {
-        public static Game Game;
-    }
-
     public static class Find
     {
-        public static TickManager TickManager => Current.Game.tickManager;
-        public static List<Map> Maps => Current.Game.Maps;
+        public static Game Game;
+        public static TickManager TickManager => Game.tickManager;
+        public static List<Map> Maps => Game.Maps;
     }
 
     public class TickManager
@@ -238,10 +258,7 @@ namespace Verse
         public void DoSingleTick()
         {
             TicksGame++;
-            foreach (GameComponent component in Current.Game.components)
-            {
-                component.GameComponentTick();
-            }
+            Find.Game.components.ForEach(component => component.GameComponentTick());
         }
     }
 
@@ -256,71 +273,53 @@ namespace Verse
         public static List<Def> defs = new List<Def>();
 
         // As the game loads a mod folder: its assemblies, its defs beside the game's own
-        // Insulation_Cold, its patches applied, the defs built, then its English keyed strings.
+        // Insulation_Cold, its patches (PatchOperationAdd only) applied, the defs built, its strings.
         public static void LoadMod(string folder)
         {
             assemblies.AddRange(Directory.GetFiles(Path.Combine(folder, "Assemblies"), "*.dll").Select(Assembly.LoadFrom));
-            XDocument doc = XDocument.Parse("<Defs><StatDef><defName>Insulation_Cold</defName></StatDef></Defs>");
-            foreach (string file in Files(folder, "Defs"))
+            XElement root = XElement.Parse("<Defs><StatDef><defName>Insulation_Cold</defName></StatDef></Defs>");
+            root.Add(Xml(folder, "Defs").Elements());
+            foreach (XElement op in Xml(folder, "Patches").Elements().Where(op => (string)op.Attribute("Class") == "PatchOperationAdd"))
             {
-                doc.Root.Add(XDocument.Load(file).Root.Elements());
+                root.XPathSelectElements("/" + op.Element("xpath").Value).ToList().ForEach(target => target.Add(op.Element("value").Elements()));
             }
 
-            // Only PatchOperationAdd, the one operation the mod uses.
-            foreach (XElement op in Files(folder, "Patches").SelectMany(f => XDocument.Load(f).Root.Elements("Operation")))
-            {
-                foreach (XElement target in doc.XPathSelectElements(op.Element("xpath").Value))
-                {
-                    if ((string)op.Attribute("Class") == "PatchOperationAdd")
-                    {
-                        target.Add(op.Element("value").Elements());
-                    }
-                }
-            }
-
-            foreach (XElement xml in doc.Root.Elements())
+            foreach (XElement xml in root.Elements())
             {
                 defs.Add((Def)Build(xml, FindType(xml.Name.LocalName)));
             }
 
-            foreach (XElement xml in Files(folder, "Languages/English/Keyed").SelectMany(f => XDocument.Load(f).Root.Elements()))
+            foreach (XElement xml in Xml(folder, "Languages/English/Keyed").Elements())
             {
                 Translator.keyed[xml.Name.LocalName] = xml.Value;
             }
         }
 
-        private static string[] Files(string folder, string sub) => Directory.GetFiles(Path.Combine(folder, sub), "*.xml", SearchOption.AllDirectories);
+        private static IEnumerable<XElement> Xml(string folder, string sub) =>
+            Directory.GetFiles(Path.Combine(folder, sub), "*.xml", SearchOption.AllDirectories).Select(file => XElement.Load(file));
 
-        private static Type FindType(string name) => name == null ? null : assemblies.SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.FullName == name || t.Name == name);
+        private static Type FindType(string name) => assemblies.SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.FullName == name || t.Name == name);
 
-        // Fields by element name, unknown ones skipped; li list items; Class names the type to make.
+        // Fields by element name, unknown ones skipped; li list items; Class names the type to make;
+        // statBases as <StatDefName>value</StatDefName>.
         private static object Build(XElement xml, Type type)
         {
             type = FindType((string)xml.Attribute("Class")) ?? type;
-            if (type == typeof(Type))
+            if (type == typeof(Type) || type.IsPrimitive || type == typeof(string))
             {
-                return FindType(xml.Value);
-            }
-
-            if (type == typeof(string) || type.IsPrimitive)
-            {
-                return Convert.ChangeType(xml.Value, type, CultureInfo.InvariantCulture);
+                return type == typeof(Type) ? FindType(xml.Value) : Convert.ChangeType(xml.Value, type, CultureInfo.InvariantCulture);
             }
 
             object built = Activator.CreateInstance(type);
             foreach (XElement child in xml.Elements())
             {
+                FieldInfo field = type.GetField(child.Name.LocalName);
                 if (built is IList list)
                 {
-                    Type item = type.GetGenericArguments()[0];
-                    // statBases are written as <StatDefName>value</StatDefName>.
-                    list.Add(item == typeof(StatModifier)
-                        ? new StatModifier { stat = DefDatabase<StatDef>.GetNamed(child.Name.LocalName), value = float.Parse(child.Value, CultureInfo.InvariantCulture) }
-                        : Build(child, item));
+                    list.Add(built is List<StatModifier> ? new StatModifier { stat = DefDatabase<StatDef>.GetNamed(child.Name.LocalName), value = (float)Build(child, typeof(float)) } : Build(child, type.GetGenericArguments()[0]));
                 }
                 else
                 {
-                    FieldInfo field = type.GetField(child.Name.LocalName);
                     field?.SetValue(built, Build(child, field.FieldType));
                 }
             }
