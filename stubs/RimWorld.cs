@@ -1,5 +1,4 @@
-// A stand-in for the game, not the game: only the members the mod, the example and the tests call.
-using System.Collections.Generic;
+// A stand-in for the game, not the game.
 using Verse;
 
 namespace RimWorld;
@@ -28,7 +27,7 @@ public class PowerNet
 
 public class StatDef : Def
 {
-    public List<StatPart> parts = new();
+    public List<StatPart> parts;
 }
 
 public abstract class StatPart

@@ -1,5 +1,4 @@
-// A stand-in for the game, not the game: only the members the mod, the example and the tests call.
-using System;
+// A stand-in for the game, not the game.
 
 namespace UnityEngine;
 
