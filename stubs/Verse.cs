@@ -194,7 +194,11 @@ public static class LoadedModManager
             doc.XPathSelectElements(op.Element("xpath").Value).ToList().ForEach(target => target.Add(op.Element("value").Elements()));
         }
 
-        defs.AddRange(doc.Root.Elements().Select(xml => (Def)Build(xml, FindType(xml.Name.LocalName))));
+        foreach (XElement xml in doc.Root.Elements())
+        {
+            defs.Add((Def)Build(xml, FindType(xml.Name.LocalName)));
+        }
+
         keyed = Xml(folder, "Languages/English/Keyed").ToDictionary(xml => xml.Name.LocalName, xml => xml.Value);
     }
 

@@ -40,7 +40,7 @@ public class JobTests
         Assert.Equal(29, Run(2251), 3);
     }
 
-    // Drained to 28, then one call in the given state.
+    // From 28, one call in the given state.
     [Theory]
     [InlineData(true, 3, true, 0, 0, 28.5)]
     [InlineData(false, 3, true, 0, 0, 27.9)]
